@@ -1,0 +1,80 @@
+using GalreMex.Data;
+using DorveLia_Models.Entities;
+
+namespace GalreMex.ErrorLogging
+{
+    /// <summary>
+    /// Implementation of error logger using Entity Framework
+    /// </summary>
+    public class ErrorLogger : IErrorLogger
+    {
+        private readonly ApplicationDbContext _context;
+
+        public ErrorLogger(ApplicationDbContext context)
+        {
+            _context = context;
+        }
+
+        /// <summary>
+        /// Writes to the same context as the failing operation, so SaveChangesAsync also saves any
+        /// other pending changes tracked there.
+        /// </summary>
+        public async Task LogErrorAsync(Exception exception, string methodName, string? requestPath = null, Guid? userId = null)
+        {
+            try
+            {
+                // Only the top-level message, trace and first inner message are kept; deeper inner
+                // exceptions are lost.
+                var errorLog = new ErrorLog
+                {
+                    ErrorLogId = Guid.NewGuid(),
+                    ErrorDate = DateTime.UtcNow,
+                    ErrorLevel = "Error",
+                    ErrorMessage = exception.Message,
+                    StackTrace = exception.StackTrace,
+                    MethodName = methodName,
+                    InnerException = exception.InnerException?.Message,
+                    UserId = userId,
+                    RequestPath = requestPath,
+                    CreatedAt = DateTime.UtcNow
+                };
+
+                _context.ErrorLogs.Add(errorLog);
+                await _context.SaveChangesAsync();
+            }
+            catch
+            {
+                // Silently fail if logging fails to prevent infinite loop
+            }
+        }
+
+        /// <summary>
+        /// For messages without an exception; no stack trace or inner message is stored, and the
+        /// caller chooses the level.
+        /// </summary>
+        public async Task LogErrorAsync(string errorMessage, string methodName, string? requestPath = null, Guid? userId = null, string errorLevel = "Error")
+        {
+            try
+            {
+                var errorLog = new ErrorLog
+                {
+                    ErrorLogId = Guid.NewGuid(),
+                    ErrorDate = DateTime.UtcNow,
+                    ErrorLevel = errorLevel,
+                    ErrorMessage = errorMessage,
+                    MethodName = methodName,
+                    UserId = userId,
+                    RequestPath = requestPath,
+                    CreatedAt = DateTime.UtcNow
+                };
+
+                _context.ErrorLogs.Add(errorLog);
+                await _context.SaveChangesAsync();
+            }
+            catch
+            {
+                // Silently fail if logging fails
+            }
+        }
+    }
+}

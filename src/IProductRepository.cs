@@ -1,0 +1,19 @@
+using DorveLia_Models.Entities;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace GalreMex.Repositories
+{
+    /// <summary>
+    /// Product reads, with per-customer-code stock available.
+    /// </summary>
+    public interface IProductRepository : IRepository<Product>
+    {
+        Task<IEnumerable<Product>> GetActiveProductsAsync();
+        Task<Product?> GetProductByIdAsync(Guid productId);
+        /// <summary>
+        /// Each product comes with a list pairing a customer code and its available quantity.
+        /// </summary>
+        Task<IEnumerable<(Product Product, List<(string CustomerCode, int AvailableQuantity)> Inventory)>> GetProductsWithInventoryAsync(IEnumerable<string> customerCodes);
+    }
+}
