@@ -38,17 +38,17 @@ namespace GalreMex.Repositories
         /// Returns one page together with totals for the whole filtered set, so counts do not
         /// depend on page size.
         /// </summary>
-        Task<(IEnumerable<Order> Orders, int TotalCount, int PendingApprovalCount, decimal TotalValue, int ApprovedCount, int RejectedCount, int TotalInvoices)> GetPaginatedOrdersAsync(Guid? salesExecutiveId = null, OrderFilterDto? filter = null);
+        Task<(IEnumerable<Order> orders, int totalCount, int totalPages, decimal pendingOrdersAmount, int thisMonthOrders, int approvedOrders, int rejectedOrders)> GetPaginatedOrdersAsync(Guid? salesExecutiveId = null, OrderFilterDto? filter = null);
         /// <summary>
-        /// Nested tuple groups gross sales, returns and the region list behind the headline
-        /// figures.
+        /// Nested tuple groups the on-hold value, dispatch counts, upcoming revenue, doctors and
+        /// states behind the headline figures.
         /// </summary>
-        Task<(int TotalOrders, int NewOrders, int ApprovedOrders, int DoctorsMapped, int NewDoctors, decimal NetSalesValue, decimal OutstandingPayments, (decimal GrossSalesValue, int GrossSalesCount, int GrossSalesCases, decimal SalesReturnValue, int SalesReturnCount, IEnumerable<string> RegionList))> GetSalesDashboardStatsAsync(Guid salesExecutiveId, OrderFilterDto? filter = null);
+        Task<(int TotalOrders, int PendingOrders, int OnHoldOrders, int ApprovedOrders, int RejectedOrders, decimal TotalOrderValue, decimal PendingOrderValue, (decimal OnHoldOrderValue, int DispatchedOrders, int InTransitOrders, decimal UpcomingRevenue, int TotalDoctorsCount, IEnumerable<string> DistinctStates) OtherStats)> GetSalesDashboardStatsAsync(Guid salesExecutiveId, OrderFilterDto? filter = null);
         /// <summary>
-        /// Dates bound the stats when given; the nested tuple carries inactivity counts for three
-        /// and six months.
+        /// Dates bound the stats when given; the innermost tuple carries the payment-pending and
+        /// shipping-address counts.
         /// </summary>
-        Task<(int TotalInvoices, int TotalOrders, int FulfilledOrders, int OrdersInQueue, int OrdersUnderProcessing, int TotalDoctorsMapped, decimal OutstandingPayments, (decimal TotalBusiness, DateTime? LatestInvoiceDate, DateTime? LatestOrderDate, decimal PendingPaymentValue, string PendingPaymentPeriod, DateTime? AddedOn, int DeadCases, (int ThreeMonthsInactive, int SixMonthsInactive)))> GetDoctorDashboardStatsAsync(Guid doctorId, DateTime? startDate = null, DateTime? endDate = null);
+        Task<(int DoctorTotalOrders, int DoctorPendingOrders, int DoctorOnHoldOrders, int DoctorApprovedOrders, int DoctorRejectedOrders, int DoctorProcessingOrders, decimal DoctorTotalOrderValue, (decimal DoctorPendingOrderValue, DateTime? DoctorLastOrderDate, DateTime? DoctorUpsertionOrderDate, decimal DoctorCurrentOrderValue, string? DoctorCurrentOrderStatus, DateTime? DoctorCurrentOrderDate, int DoctorPaymentTakenOrders, (int DoctorPaymentPendingOrders, int DoctorShippingAddressesCount)))> GetDoctorDashboardStatsAsync(Guid doctorId, DateTime? startDate = null, DateTime? endDate = null);
         Task<bool> HasDoctorPlacedOrdersAsync(Guid doctorId);
         /// <summary>
         /// Batch lookup keyed by doctor id, to avoid one query per doctor.

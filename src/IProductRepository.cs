@@ -14,6 +14,6 @@ namespace GalreMex.Repositories
         /// <summary>
         /// Each product comes with a list pairing a customer code and its available quantity.
         /// </summary>
-        Task<IEnumerable<(Product Product, List<(string CustomerCode, int AvailableQuantity)> Inventory)>> GetProductsWithInventoryAsync(IEnumerable<string> customerCodes);
+        Task<IEnumerable<(Product Product, List<(string BatchNo, int Qty)> Stock)>> GetProductsWithInventoryAsync(IEnumerable<string> customerCodes);
     }
 }

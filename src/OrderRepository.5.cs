@@ -3,7 +3,6 @@ using Npgsql;
 using System.Data;
 using DorveLia_Models.DTOs;
 using DorveLia_Models.Entities;
-using DorveLia_Models.ViewModels;
 
 namespace GalreMex.Repositories
 {
@@ -24,7 +23,7 @@ namespace GalreMex.Repositories
             // order through the inner null check.
             if (salesExecutiveId != Guid.Empty)
             {
-                query = query.Where(o => salesExecutiveId == null || o.EmployeeId == salesExecutiveId);
+                query = query.Where(o => salesExecutiveId == null || o.EmployeeId == salesExecutiveId.ToString());
             }
 
             if (!string.IsNullOrEmpty(filter.OrderNo))
@@ -76,7 +75,7 @@ namespace GalreMex.Repositories
             // measured from UTC now.
             var cutoff = DateTime.UtcNow.AddDays(-60);
 
-            var today = DateOnly.FromDateTime(DateTime.UtcNow);
+            var today = DateTime.UtcNow.Date;
 
             // Stats
 

@@ -227,5 +227,34 @@ namespace GalreMex.Repositories
             return (totalOrders, totalDelivered, totalInProgress, totalProcessing, totalShipped, totalSales, pendingAmount, (personalSalesAmount, personalTotalOrders, previousPersonalTotalOrders, personalPaidAmount, (int)salesTrend, states.AsEnumerable()));
         }
         #endregion
+
+        /// <summary>
+        /// Keeps orders delivered within the filter's delivery range, by the rule of
+        /// GetOrdersWithFiltersAsync; the order-date bounds are left to the caller.
+        /// </summary>
+        private static IQueryable<Order> ApplyDateRangeFilter(IQueryable<Order> query, DateRangeFilter? filter)
+        {
+            if (filter?.DeliveryDateStart.HasValue == true)
+            {
+                var start = filter.DeliveryDateStart.Value;
+                query = query.Where(o => o.OrderStatus == "Delivered" && o.UpdatedAt >= start);
+            }
+            if (filter?.DeliveryDateEnd.HasValue == true)
+            {
+                var end = filter.DeliveryDateEnd.Value.AddDays(1).AddTicks(-1);
+                query = query.Where(o => o.OrderStatus == "Delivered" && o.UpdatedAt <= end);
+            }
+            return query;
+        }
+
+        /// <summary>
+        /// One order's paid share of its total as a whole percentage; 0 for a zero total.
+        /// </summary>
+        private static int CalculatePercentageChange(dynamic order)
+        {
+            decimal total = order.TotalAmount;
+            decimal paid = order.PaidAmount;
+            return total == 0 ? 0 : (int)(paid / total * 100);
+        }
     }
 }

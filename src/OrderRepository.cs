@@ -5,7 +5,7 @@ using DorveLia_Models.Entities;
 
 namespace GalreMex.Repositories
 {
-    public class OrderRepository : Repository<Order>, IOrderRepository
+    public partial class OrderRepository : Repository<Order>, IOrderRepository
     {
         private readonly ApplicationDbContext _context;
 
@@ -320,7 +320,7 @@ namespace GalreMex.Repositories
 
             // Additional Dashboard Stats
             // Total Doctors Count
-            var doctorQuery = _context.Users.Where(u => u.CreatedBySalesExecutiveId == salesExecutiveId && u.Role == "Doctor" && !u.IsDeleted);
+            var doctorQuery = _context.Users.Where(u => u.CreatedBySalesExecutiveId == salesExecutiveId && u.UserRole == "Doctor" && !u.IsDeleted);
             
             // Apply date filter to doctors (by CreatedAt)
             if (filter != null)

@@ -1,0 +1,6 @@
+namespace DorveLia_Models.DTOs
+{
+    public class CustomerFilterDto
+    {
+    }
+}

@@ -1,0 +1,17 @@
+namespace DorveLia_Models.Entities
+{
+    public class Cart
+    {
+        public Guid CartId { get; set; }
+        public Guid UserId { get; set; }
+        public User User { get; set; } = null!;
+        public Guid ProductId { get; set; }
+        public Product Product { get; set; } = null!;
+        public int Quantity { get; set; }
+        public decimal Price { get; set; }
+        public decimal? DiscountedPrice { get; set; }
+        public decimal TotalPrice { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public DateTime? UpdatedAt { get; set; }
+    }
+}

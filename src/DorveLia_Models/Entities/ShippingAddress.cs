@@ -1,0 +1,12 @@
+namespace DorveLia_Models.Entities
+{
+    public class ShippingAddress
+    {
+        public Guid ShippingAddressId { get; set; }
+        public Guid UserId { get; set; }
+        public string State { get; set; } = string.Empty;
+        public string City { get; set; } = string.Empty;
+        public bool IsActive { get; set; }
+        public bool IsDeleted { get; set; }
+    }
+}

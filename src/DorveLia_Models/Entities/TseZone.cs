@@ -1,0 +1,7 @@
+namespace DorveLia_Models.Entities
+{
+    public class TseZone
+    {
+        public Guid TseZoneId { get; set; }
+    }
+}

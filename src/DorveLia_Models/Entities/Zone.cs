@@ -1,0 +1,7 @@
+namespace DorveLia_Models.Entities
+{
+    public class Zone
+    {
+        public Guid ZoneId { get; set; }
+    }
+}
