@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
+using DorveLia_Models.Entities;
 using GalreMex.Data;
 
 namespace GalreMex.Tests
@@ -30,6 +31,20 @@ namespace GalreMex.Tests
         /// </summary>
         protected ApplicationDbContext NewContext() =>
             new(new DbContextOptionsBuilder<ApplicationDbContext>().UseNpgsql(_connectionString).Options);
+
+        /// <summary>
+        /// An active user with a fresh id and mobile number, not yet added.
+        /// </summary>
+        protected static User NewUser(string role = "Doctor", Guid? createdBy = null) => new()
+        {
+            UserId = Guid.NewGuid(),
+            UserRole = role,
+            MobileNumber = Random.Shared.NextInt64(6000000000, 9999999999).ToString(),
+            Email = $"{Guid.NewGuid():N}@example.com",
+            CreatedBySalesExecutiveId = createdBy,
+            IsActive = true,
+            CreatedAt = DateTime.UtcNow
+        };
 
         public void Dispose()
         {
