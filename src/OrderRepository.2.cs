@@ -29,13 +29,13 @@ namespace GalreMex.Repositories
             {
                 // Grouping happens in memory over the already-fetched rows, so the database is hit
                 // only once regardless of how many doctors are passed.
-                decimal paidTotal = doctorOrders
+                decimal outstandingTotal = doctorOrders
                     .Where(o => o.UserId == userId)
-                    .Sum(o => o.PaidAmount);
+                    .Sum(o => o.TotalAmount - o.PaidAmount);
 
-                // The stored value is the sum of PaidAmount, e.g. two orders paid 300 and 200 give
-                // 500 for that doctor.
-                pendingAmounts[userId] = paidTotal;
+                // The stored value is what is left to pay, e.g. orders of 500 paid 300 and of 200
+                // paid 200 give 200 for that doctor.
+                pendingAmounts[userId] = outstandingTotal;
             }
 
             return pendingAmounts;

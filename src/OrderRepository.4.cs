@@ -61,7 +61,7 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
         var pendingAmount = orders.Where(o => o.ApprovalStatus != "Rejected").Sum(o => o.PendingAmount);
         var totalValue = orders.Where(o => o.ApprovalStatus != "Rejected").Sum(o => o.TotalAmount);
         
-        var firstOrderDate = orders.Any() ? orders.OrderByDescending(o => o.OrderDate).First().OrderDate : (DateTime?)null;
+        var firstOrderDate = orders.Any() ? orders.OrderBy(o => o.OrderDate).First().OrderDate : (DateTime?)null;
         var lastPaidDate = orders.Where(o => o.PendingAmount > 0 && o.ApprovalStatus != "Rejected").OrderBy(o => o.OrderDate).Select(o => (DateTime?)o.OrderDate).FirstOrDefault();
         var recentOrder = orders.OrderByDescending(o => o.OrderDate).FirstOrDefault();
         var recentOrderNumber = recentOrder?.OrderNumber;
@@ -74,13 +74,13 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
 
         return (
             totalOrders,
-            activeOrders,
             deliveredOrders,
             pendingOrders,
             processingOrders,
             shippedOrders,
-            pendingAmount,
-            (totalPaidAmount, firstOrderDate, lastPaidDate, totalValue, recentOrderNumber, recentOrderDate, totalPendingApproval, (approvedCount, rejectedCount))
+            activeOrders,
+            totalValue,
+            (totalPaidAmount, lastPaidDate, firstOrderDate, pendingAmount, recentOrderNumber, recentOrderDate, totalPendingApproval, (approvedCount, rejectedCount))
         );
     }
 

@@ -59,9 +59,9 @@ namespace GalreMex.Repositories
             if (filter.OrderStatus?.Any() == true)
             {
                 var orderStatus = filter.OrderStatus;
-                // Copied to a local so the provider translates the list as a parameter; an order
-                // matches when any of its statuses is among the requested ones.
-                query = query.Where(o => o.OrderStatus.Any(os => orderStatus.Contains(os)));
+                // Copied to a local so the provider translates it as a parameter; an order matches
+                // when its status is the requested one.
+                query = query.Where(o => o.OrderStatus == orderStatus);
             }
             if (!string.IsNullOrEmpty(filter.Platform))
                 query = query.Where(o => o.Platform == filter.Platform);

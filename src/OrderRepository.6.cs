@@ -129,9 +129,9 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
         }
 
         // Global summary for the filtered slice
-        var summaryData = await query.Select(o => new { o.PaymentStatus, o.ApprovalStatus, o.PendingAmount }).ToListAsync();
-        // Only orders with PaymentStatus Completed add their PendingAmount to the revenue total.
-        var totalRevenue = summaryData.Sum(x => x.PaymentStatus == "Completed" ? x.PendingAmount : 0);
+        var summaryData = await query.Select(o => new { o.PaymentStatus, o.ApprovalStatus, o.TotalAmount }).ToListAsync();
+        // Only orders with PaymentStatus Completed add their TotalAmount to the revenue total.
+        var totalRevenue = summaryData.Sum(x => x.PaymentStatus == "Completed" ? x.TotalAmount : 0);
         // Any approval status other than Approved or Rejected, including null, counts as pending.
         var pendingCount = summaryData.Count(x => x.ApprovalStatus != "Approved" && x.ApprovalStatus != "Rejected");
         var completedCount = summaryData.Count(x => x.ApprovalStatus == "Approved");
@@ -211,6 +211,6 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
             .Take(pageSize)
             .ToListAsync();
 
-        return (orders, totalCount, summaryData.Count, totalRevenue, pendingCount, completedCount, rejectedCount);
+        return (orders, totalCount, (int)Math.Ceiling((double)totalCount / pageSize), totalRevenue, pendingCount, completedCount, rejectedCount);
     }
 }

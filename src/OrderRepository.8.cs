@@ -91,7 +91,7 @@ namespace GalreMex.Repositories
                 // With no filter the previous period is the whole previous calendar month. For
                 // example, if now is 15 March, the period runs from 1 February 00:00:00 to 28 or
                 // 29 February 23:59:59.
-                var currentMonthStart = new DateTime(now.Year, now.Month, 1);
+                var currentMonthStart = new DateTime(now.Year, now.Month, 1, 0, 0, 0, DateTimeKind.Utc);
                 previousPeriodStart = currentMonthStart.AddMonths(-1);
                 previousPeriodEnd = currentMonthStart.AddSeconds(-1);
             }

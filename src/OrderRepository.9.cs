@@ -52,16 +52,15 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
         // Get the maximum order with respect to qty
         var maxQtyOrder = await _context.Orders
             .Where(o => !o.IsDeleted && (string.IsNullOrEmpty(employeeId) || o.EmployeeId == employeeId))
-            .OrderByDescending(o => _context.OrderDetails.Where(od => od.OrderId == o.OrderId).Sum(od => od.Quantity * od.Rate))
+            .OrderByDescending(o => _context.OrderDetails.Where(od => od.OrderId == o.OrderId).Sum(od => od.Quantity))
             .Select(o => new 
             { 
-                TotalAmount = _context.OrderDetails.Where(od => od.OrderId == o.OrderId).Sum(od => od.Quantity * od.Rate),
+                TotalAmount = _context.OrderDetails.Where(od => od.OrderId == o.OrderId).Sum(od => od.Quantity),
                 OrderId = o.OrderId
             })
             .FirstOrDefaultAsync();
 
-        // This value ranks orders by the sum of quantity times rate over their details, while the
-        // count below compares it with the plain sum of quantities.
+        // The highest sum of quantities over one order's details, which the count below matches.
         var highestQty = maxQtyOrder?.TotalAmount ?? 0;
 
         // Count orders with this highest quantity

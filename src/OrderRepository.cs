@@ -75,6 +75,8 @@ namespace GalreMex.Repositories
                     .ThenInclude(u => u.CreatedBySalesExecutive)
                 .Include(o => o.ShippingAddress)
                 .Where(o => o.ApprovalStatus == "Pending" && !o.IsDeleted);
+            if (salesExecutiveId.HasValue)
+                query = query.Where(o => o.User.CreatedBySalesExecutiveId == salesExecutiveId);
 
             return await query
                 .OrderBy(o => o.OrderDate)  // Oldest first (FIFO)
@@ -92,6 +94,8 @@ namespace GalreMex.Repositories
                     .ThenInclude(u => u.CreatedBySalesExecutive)
                 .Include(o => o.ShippingAddress)
                 .Where(o => o.ApprovalStatus == "Pending" && !o.IsDeleted && o.OrderDate <= cutoffDate);
+            if (salesExecutiveId.HasValue)
+                query = query.Where(o => o.User.CreatedBySalesExecutiveId == salesExecutiveId);
 
             return await query
                 .OrderBy(o => o.OrderDate)
@@ -185,11 +189,11 @@ namespace GalreMex.Repositories
         /// </summary>
         public async Task<string> GenerateOrderNumberAsync(string? divisionCode = null)
         {
-            // A missing or blank division code falls back to "ORD". Any other code is trimmed and
-            // upper-cased but not cut to three characters, so the prefix length follows the input.
+            // A missing or blank division code falls back to "ORD". Any other code is trimmed,
+            // upper-cased and cut to its first three characters.
             var prefix3 = string.IsNullOrWhiteSpace(divisionCode)
                 ? "ORD"
-                : divisionCode.Trim().ToUpper();
+                : new string(divisionCode.Trim().ToUpper().Take(3).ToArray());
 
             // The date part uses the UTC day, so the daily sequence restarts at UTC midnight, not
             // local midnight.
@@ -379,9 +383,8 @@ namespace GalreMex.Repositories
         {
             var sixtyDaysAgo = DateTime.UtcNow.AddDays(-60);
 
-            // Unlike the other queries, this base query does not exclude soft-deleted or inactive
-            // orders. Every figure below counts them too.
-            var baseOrderQuery = _context.Orders.Where(o => o.UserId == doctorId);
+            // Soft-deleted and inactive orders are left out of every figure below.
+            var baseOrderQuery = _context.Orders.Where(o => o.UserId == doctorId && o.IsActive && !o.IsDeleted);
 
             // Apply date filters if provided
             if (startDate.HasValue)
@@ -475,6 +478,8 @@ namespace GalreMex.Repositories
 
         public async Task<(IEnumerable<Order> orders, int totalCount, int totalPages, decimal pendingOrdersAmount, int thisMonthOrders, int approvedOrders, int rejectedOrders)> GetPaginatedOrdersAsync(Guid? salesExecutiveId = null, OrderFilterDto? filter = null)
         {
+            // No filter gives page 1 of 10 rows, the defaults of OrderFilterDto.
+            filter ??= new OrderFilterDto();
             var query = _context.Orders
                 .Include(o => o.User)
                 .Where(o => o.IsActive && !o.IsDeleted);
@@ -545,11 +550,10 @@ namespace GalreMex.Repositories
             }
 
             int totalCount = await query.CountAsync();
-            // PageSize and PageNumber are read with no null check, so a null filter throws here
-            // even though the earlier filter blocks allow null. A PageSize of zero gives an
-            // infinite double, and the int cast of that is not a usable page count. Example: 45
-            // matches with PageSize 10 gives 4.5, which rounds up to 5 pages.
-            int totalPages = (int)Math.Ceiling((double)totalCount / filter!.PageSize);
+            // A PageSize of zero gives an infinite double, and the int cast of that is not a usable
+            // page count. Example: 45 matches with PageSize 10 gives 4.5, which rounds up to 5
+            // pages.
+            int totalPages = (int)Math.Ceiling((double)totalCount / filter.PageSize);
 
             // Calculate pagination
             var skip = (filter.PageNumber - 1) * filter.PageSize;
