@@ -3,5 +3,6 @@ namespace DorveLia_Models.Entities
     public class State
     {
         public Guid StateId { get; set; }
+        public string StateName { get; set; } = string.Empty;
     }
 }
