@@ -553,7 +553,7 @@ namespace GalreMex.Repositories
             // A PageSize of zero gives an infinite double, and the int cast of that is not a usable
             // page count. Example: 45 matches with PageSize 10 gives 4.5, which rounds up to 5
             // pages.
-            int totalPages = (int)Math.Ceiling((double)totalCount / filter.PageSize);
+            int totalPages = (int)Math.Ceiling((double)totalCount / filter!.PageSize);
 
             // Calculate pagination
             var skip = (filter.PageNumber - 1) * filter.PageSize;
