@@ -12,11 +12,13 @@ namespace GalreMex.Repositories
     {
         private readonly ApplicationDbContext _context;
         private readonly ShippingAddressRepository _addresses;
+        private readonly UserRepository _users;
 
         public ProfileRepository(ApplicationDbContext context)
         {
             _context = context;
             _addresses = new ShippingAddressRepository(context);
+            _users = new UserRepository(context);
         }
 
         public async Task<User?> GetUserProfileByIdAsync(Guid userId)
@@ -125,7 +127,7 @@ namespace GalreMex.Repositories
 
         public async Task<bool> EmailExistsForOtherUserAsync(string email, Guid userId)
         {
-            return await new UserRepository(_context).EmailExistsAsync(email, userId);
+            return await _users.EmailExistsAsync(email, userId);
         }
 
         /// <summary>
