@@ -51,10 +51,10 @@ namespace GalreMex.Repositories
 
             // Get EmpCodes for any reporting manager (TM, RM, ZM, BU) with this mobile number
             var reportingEmpCodes = _context.FieldMasters
-                .Where(fm => fm.TmMobNo == mobileNumber || 
+                .Where(fm => mobileNumber != null && (fm.TmMobNo == mobileNumber || 
                              fm.RmMobNo == mobileNumber || 
                              fm.ZmMobNo == mobileNumber || 
-                             fm.BuMobNo == mobileNumber)
+                             fm.BuMobNo == mobileNumber))
                 .Select(fm => fm.TmEmpCode)
                 .Distinct();
 

@@ -24,7 +24,7 @@ namespace GalreMex.Repositories
             if (salesExecutiveId.HasValue)
             {
                 // Reads only role and mobile number; an unknown id gives null here, which falls
-                // through to the manager branch with a null mobile number.
+                // through to the manager branch with a null mobile number that matches no row.
                 var salesExecutive = await _context.Users
                     .Where(u => u.UserId == salesExecutiveId.Value)
                     .Select(u => new { u.UserRole, u.MobileNumber })
@@ -44,11 +44,11 @@ namespace GalreMex.Repositories
                     // Kept as an IQueryable so it and the user lookup below compose into one SQL
                     // statement with the orders query rather than being loaded into memory.
                     var reportingEmpCodes = _context.FieldMasters
-                        .Where(fm =>
+                        .Where(fm => mobileNumber != null && (
                             fm.TmMobNo == mobileNumber ||
                             fm.RmMobNo == mobileNumber ||
                             fm.ZmMobNo == mobileNumber ||
-                            fm.BuMobNo == mobileNumber)
+                            fm.BuMobNo == mobileNumber))
                         .Select(fm => fm.TmEmpCode)
                         .Distinct();
 

@@ -32,7 +32,7 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
                 .FirstOrDefaultAsync();
 
             // A user id that matches no row is not treated as a Doctor. It falls into the
-            // field-staff branch with a null mobile number.
+            // field-staff branch with a null mobile number, which matches no field-master row.
             if (requestingUser != null && requestingUser.UserRole == "Doctor")
             {
                 // Doctors are matched by UserId, so they see only orders placed under their own
@@ -47,7 +47,7 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
 
                 // Find all reporting employees (EMPCODEs) where this user's mobile is TM, RM, ZM or BU
                 var reportingEmpCodes = _context.FieldMasters
-                    .Where(fm => fm.TmMobNo == mobile || fm.RmMobNo == mobile || fm.ZmMobNo == mobile || fm.BuMobNo == mobile)
+                    .Where(fm => mobile != null && (fm.TmMobNo == mobile || fm.RmMobNo == mobile || fm.ZmMobNo == mobile || fm.BuMobNo == mobile))
                     .Select(fm => fm.TmEmpCode)
                     .Distinct();
 

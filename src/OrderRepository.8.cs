@@ -42,7 +42,7 @@ namespace GalreMex.Repositories
             {
                 // Get all sales executive codes that report to this user (from FieldMaster)
                 var reportingEmpCodes = _context.FieldMasters
-                    .Where(fm => fm.TmMobNo == mobileNumber || fm.RmMobNo == mobileNumber || fm.ZmMobNo == mobileNumber || fm.BuMobNo == mobileNumber)
+                    .Where(fm => mobileNumber != null && (fm.TmMobNo == mobileNumber || fm.RmMobNo == mobileNumber || fm.ZmMobNo == mobileNumber || fm.BuMobNo == mobileNumber))
                     .Select(fm => fm.TmEmpCode)
                     .Distinct();
 

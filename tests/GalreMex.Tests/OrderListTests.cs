@@ -28,6 +28,19 @@ namespace GalreMex.Tests
         }
 
         [Fact]
+        public async Task An_unknown_id_does_not_match_field_master_rows_with_an_empty_mobile()
+        {
+            AddOrder(DoctorA, 100m, paid: 100m, approval: "Approved");
+            var unknown = Guid.NewGuid();
+
+            Assert.Empty(await Orders.GetOrdersWithFiltersAsync(unknown, null));
+            Assert.Empty(await Orders.GetCitiesByStateForSalesExecutiveAsync(unknown, "Maharashtra"));
+            var data = await Orders.GetDashboardData(unknown);
+            Assert.Equal((0, 0m), (data.totalOrders, data.totalSales));
+            Assert.Empty(data.Item8.states);
+        }
+
+        [Fact]
         public async Task Filters_take_whole_end_days_payment_aliases_places_and_search()
         {
             var day = new DateTime(2026, 3, 10, 0, 0, 0, DateTimeKind.Utc);
