@@ -254,10 +254,11 @@ namespace GalreMex.Repositories
         /// </summary>
         public async Task<(int TotalOrders, int PendingOrders, int OnHoldOrders, int ApprovedOrders, int RejectedOrders, decimal TotalOrderValue, decimal PendingOrderValue, (decimal OnHoldOrderValue, int DispatchedOrders, int InTransitOrders, decimal UpcomingRevenue, int TotalDoctorsCount, IEnumerable<string> DistinctStates) OtherStats)> GetSalesDashboardStatsAsync(Guid salesExecutiveId, OrderFilterDto? filter = null)
         {
-            // Base query for orders from doctors created by this sales executive (excluding rejected orders)
+            // Base query for orders from doctors created by this sales executive (rejected orders are
+            // left out once the filters are applied and they are counted)
             var baseOrderQuery = _context.Orders
                 .Include(o => o.User)
-                .Where(o => o.User.CreatedBySalesExecutiveId == salesExecutiveId && o.OrderStatus != "Rejected");
+                .Where(o => o.User.CreatedBySalesExecutiveId == salesExecutiveId);
 
             // Apply filters if provided
             if (filter != null)
@@ -301,12 +302,14 @@ namespace GalreMex.Repositories
                 }
             }
 
+            int rejectedOrders = await baseOrderQuery.CountAsync(o => o.ApprovalStatus == "Rejected");
+            baseOrderQuery = baseOrderQuery.Where(o => o.OrderStatus != "Rejected");
+
             // Basic approval stats
             int totalOrders = await baseOrderQuery.CountAsync();
             int pendingOrders = await baseOrderQuery.CountAsync(o => o.ApprovalStatus == "Pending");
             int onHoldOrders = await baseOrderQuery.CountAsync(o => o.ApprovalStatus == "OnHold");
             int approvedOrders = await baseOrderQuery.CountAsync(o => o.ApprovalStatus == "Approved");
-            int rejectedOrders = await baseOrderQuery.CountAsync(o => o.ApprovalStatus == "Rejected");
 
             // Monetary stats
             decimal totalOrderValue = await baseOrderQuery.SumAsync(o => (decimal?)o.TotalAmount) ?? 0;

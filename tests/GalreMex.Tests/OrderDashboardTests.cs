@@ -19,7 +19,7 @@ namespace GalreMex.Tests
             AddOrder(DoctorB, 999m);
 
             var stats = await Orders.GetSalesDashboardStatsAsync(Executive.UserId);
-            Assert.Equal((3, 1, 1, 1, 0, 450m, 300m), (stats.TotalOrders, stats.PendingOrders, stats.OnHoldOrders, stats.ApprovedOrders, stats.RejectedOrders, stats.TotalOrderValue, stats.PendingOrderValue));
+            Assert.Equal((3, 1, 1, 1, 1, 450m, 300m), (stats.TotalOrders, stats.PendingOrders, stats.OnHoldOrders, stats.ApprovedOrders, stats.RejectedOrders, stats.TotalOrderValue, stats.PendingOrderValue));
             var other = stats.OtherStats;
             Assert.Equal((50m, 1, 0, 25m, 1), (other.OnHoldOrderValue, other.DispatchedOrders, other.InTransitOrders, other.UpcomingRevenue, other.TotalDoctorsCount));
             Assert.Equal(new[] { "Maharashtra" }, other.DistinctStates);
