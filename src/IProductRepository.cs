@@ -12,7 +12,7 @@ namespace GalreMex.Repositories
         Task<IEnumerable<Product>> GetActiveProductsAsync();
         Task<Product?> GetProductByIdAsync(Guid productId);
         /// <summary>
-        /// Each product comes with a list pairing a customer code and its available quantity.
+        /// Each product comes with a list pairing a batch number and its quantity, merged over the given codes.
         /// </summary>
         Task<IEnumerable<(Product Product, List<(string BatchNo, int Qty)> Stock)>> GetProductsWithInventoryAsync(IEnumerable<string> customerCodes);
     }
