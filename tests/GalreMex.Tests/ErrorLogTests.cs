@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using DorveLia_Models.Entities;
 using GalreMex.ErrorLogging;
 using GalreMex.Repositories;
@@ -60,6 +61,17 @@ namespace GalreMex.Tests
             Assert.Equal(("outer", "PlaceOrder", "inner", "/orders", userId), (error.ErrorMessage, error.MethodName, error.InnerException, error.RequestPath, error.UserId));
             var warning = Assert.Single(await logs.GetErrorLogsByLevelAsync("Warning"));
             Assert.Equal(("stock low", "CheckStock"), (warning.ErrorMessage, warning.MethodName));
+        }
+
+        [Fact]
+        public async Task The_logger_records_a_failed_save_while_its_changes_are_still_tracked()
+        {
+            Db.Orders.Add(new Order { OrderId = Guid.NewGuid(), UserId = Guid.NewGuid() });
+            var failure = await Assert.ThrowsAsync<DbUpdateException>(() => Db.SaveChangesAsync());
+
+            await new ErrorLogger(Db).LogErrorAsync(failure, "PlaceOrder");
+
+            Assert.Equal("PlaceOrder", Assert.Single(await new ErrorLogRepository(NewContext()).GetAllErrorLogsAsync()).MethodName);
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using GalreMex.Data;
 using DorveLia_Models.Entities;
 
@@ -16,8 +18,8 @@ namespace GalreMex.ErrorLogging
         }
 
         /// <summary>
-        /// Writes to the same context as the failing operation, so SaveChangesAsync also saves any
-        /// other pending changes tracked there.
+        /// Writes through a context of its own on the same database, so changes still tracked on
+        /// the shared context, such as those of a failed save, are neither saved nor in the way.
         /// </summary>
         public async Task LogErrorAsync(Exception exception, string methodName, string? requestPath = null, Guid? userId = null)
         {
@@ -39,8 +41,9 @@ namespace GalreMex.ErrorLogging
                     CreatedAt = DateTime.UtcNow
                 };
 
-                _context.ErrorLogs.Add(errorLog);
-                await _context.SaveChangesAsync();
+                using var logContext = new ApplicationDbContext((DbContextOptions<ApplicationDbContext>)_context.GetService<IDbContextOptions>());
+                logContext.ErrorLogs.Add(errorLog);
+                await logContext.SaveChangesAsync();
             }
             catch
             {
@@ -68,8 +71,9 @@ namespace GalreMex.ErrorLogging
                     CreatedAt = DateTime.UtcNow
                 };
 
-                _context.ErrorLogs.Add(errorLog);
-                await _context.SaveChangesAsync();
+                using var logContext = new ApplicationDbContext((DbContextOptions<ApplicationDbContext>)_context.GetService<IDbContextOptions>());
+                logContext.ErrorLogs.Add(errorLog);
+                await logContext.SaveChangesAsync();
             }
             catch
             {
