@@ -221,7 +221,7 @@ namespace GalreMex.Repositories
                     .ThenInclude(u => u.CreatedBySalesExecutive)
                 .Include(o => o.ShippingAddress)
                 .Include(o => o.ApprovedByUser)
-                .Where(o => o.OrderStatus != "Rejected");
+                .Where(o => o.OrderStatus != "Rejected" && !o.IsDeleted);
 
             // Filter by sales executive if provided
             if (salesExecutiveId.HasValue)

@@ -14,6 +14,8 @@ namespace GalreMex.Tests
             var a = AddOrder(DoctorA, 100m);
             var rejected = AddOrder(DoctorA, 50m, approval: "Rejected", status: "Rejected");
             var b = AddOrder(DoctorB, 200m);
+            AddOrder(DoctorA, 10m).IsDeleted = true;
+            await Db.SaveChangesAsync();
 
             Assert.Equal(Ids(a), Ids(await Orders.GetAllOrdersExcludingRejectedAsync(Executive.UserId)));
             Assert.Equal(Ids(b), Ids(await Orders.GetAllOrdersExcludingRejectedAsync(null, new OrderFilterDto { SearchTerm = DoctorB.MobileNumber })));
