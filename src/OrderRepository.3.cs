@@ -85,15 +85,14 @@ namespace GalreMex.Repositories
                 // Delivery Date Range Filter (applies for Delivered status)
                 if (filter.DeliveryDateStart.HasValue)
                 {
-                    // UpdatedAt stands in for the delivery time, so any later update to a
-                    // delivered order moves it in or out of this range; non-delivered orders are
-                    // always excluded.
-                    query = query.Where(o => o.OrderStatus == "Delivered" && o.UpdatedAt >= filter.DeliveryDateStart.Value);
+                    // The stored delivery date is compared, or UpdatedAt for an order delivered
+                    // without one; non-delivered orders are always excluded.
+                    query = query.Where(o => o.OrderStatus == "Delivered" && (o.DeliveryDate ?? o.UpdatedAt) >= filter.DeliveryDateStart.Value);
                 }
                 if (filter.DeliveryDateEnd.HasValue)
                 {
                     // Same whole-day inclusive end as the order date filter.
-                    query = query.Where(o => o.OrderStatus == "Delivered" && o.UpdatedAt <= filter.DeliveryDateEnd.Value.AddDays(1).AddTicks(-1));
+                    query = query.Where(o => o.OrderStatus == "Delivered" && (o.DeliveryDate ?? o.UpdatedAt) <= filter.DeliveryDateEnd.Value.AddDays(1).AddTicks(-1));
                 }
 
                 // Customer Filter

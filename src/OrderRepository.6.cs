@@ -84,13 +84,14 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
 
             if (filter.DeliveryDateStart.HasValue)
             {
-                // UpdatedAt serves as the delivery time here, so any delivery-date bound also
-                // limits results to Delivered orders.
-                query = query.Where(o => o.OrderStatus == "Delivered" && o.UpdatedAt >= filter.DeliveryDateStart.Value);
+                // The stored delivery date, or UpdatedAt for an order delivered without one, is
+                // the delivery time here, so any delivery-date bound also limits results to
+                // Delivered orders.
+                query = query.Where(o => o.OrderStatus == "Delivered" && (o.DeliveryDate ?? o.UpdatedAt) >= filter.DeliveryDateStart.Value);
             }
             if (filter.DeliveryDateEnd.HasValue)
             {
-                query = query.Where(o => o.OrderStatus == "Delivered" && o.UpdatedAt <= filter.DeliveryDateEnd.Value.AddDays(1).AddTicks(-1));
+                query = query.Where(o => o.OrderStatus == "Delivered" && (o.DeliveryDate ?? o.UpdatedAt) <= filter.DeliveryDateEnd.Value.AddDays(1).AddTicks(-1));
             }
 
             // 2. Status & Account Filters

@@ -237,12 +237,12 @@ namespace GalreMex.Repositories
             if (filter?.DeliveryDateStart.HasValue == true)
             {
                 var start = filter.DeliveryDateStart.Value;
-                query = query.Where(o => o.OrderStatus == "Delivered" && o.UpdatedAt >= start);
+                query = query.Where(o => o.OrderStatus == "Delivered" && (o.DeliveryDate ?? o.UpdatedAt) >= start);
             }
             if (filter?.DeliveryDateEnd.HasValue == true)
             {
                 var end = filter.DeliveryDateEnd.Value.AddDays(1).AddTicks(-1);
-                query = query.Where(o => o.OrderStatus == "Delivered" && o.UpdatedAt <= end);
+                query = query.Where(o => o.OrderStatus == "Delivered" && (o.DeliveryDate ?? o.UpdatedAt) <= end);
             }
             return query;
         }

@@ -1,5 +1,6 @@
 using DorveLia_Models.DTOs;
 using DorveLia_Models.Entities;
+using GalreMex.Repositories;
 
 namespace GalreMex.Tests
 {
@@ -43,16 +44,23 @@ namespace GalreMex.Tests
         }
 
         [Fact]
-        public async Task Filters_take_whole_end_days_payment_aliases_places_and_search()
+        public async Task Filters_take_whole_end_days_delivery_dates_payment_aliases_places_and_search()
         {
             var day = new DateTime(2026, 3, 10, 0, 0, 0, DateTimeKind.Utc);
             var morning = AddOrder(DoctorA, 100m, paid: 100m, payment: "Completed", date: day.AddHours(9));
             var late = AddOrder(DoctorA, 100m, date: day.AddHours(23));
             var next = AddOrder(DoctorB, 100m, date: day.AddDays(1).AddHours(1));
+            morning.OrderStatus = "Delivered";
+            (morning.DeliveryDate, morning.UpdatedAt) = (day.AddHours(9), day.AddDays(5));
+            await Db.SaveChangesAsync();
+            var delivered = new OrderFilterDto { DeliveryDateStart = day, DeliveryDateEnd = day };
 
             Assert.Equal(Ids(morning, late), Ids(await Orders.GetOrdersWithFiltersAsync(null, new OrderFilterDto { OrderDateStart = day, OrderDateEnd = day })));
             Assert.Equal(Ids(morning, late), Ids((await Orders.GetAllAsync(null, new OrderFilterDto { OrderDateStart = day, OrderDateEnd = day })).Orders));
             Assert.Equal(2, (await Orders.GetPaginatedOrdersAsync(null, new OrderFilterDto { EndDate = day })).totalCount);
+            Assert.Equal(Ids(morning), Ids(await Orders.GetOrdersWithFiltersAsync(null, delivered)));
+            Assert.Equal(Ids(morning), Ids((await Orders.GetAllAsync(null, delivered)).Orders));
+            Assert.Equal(1, (await Orders.GetDashboardData(Manager.UserId, new DateRangeFilter { DeliveryDateStart = day, DeliveryDateEnd = day })).totalOrders);
             Assert.Equal(Ids(morning), Ids(await Orders.GetOrdersWithFiltersAsync(null, new OrderFilterDto { PaymentStatus = "received" })));
             Assert.Equal(Ids(late, next), Ids(await Orders.GetOrdersWithFiltersAsync(null, new OrderFilterDto { PaymentStatus = "Due" })));
             Assert.Equal(Ids(morning), Ids((await Orders.GetAllAsync(null, new OrderFilterDto { PaymentStatus = "RECEIVED" })).Orders));
