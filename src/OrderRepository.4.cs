@@ -62,7 +62,7 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
         var totalValue = orders.Where(o => o.ApprovalStatus != "Rejected").Sum(o => o.TotalAmount);
         
         var firstOrderDate = orders.Any() ? orders.OrderBy(o => o.OrderDate).First().OrderDate : (DateTime?)null;
-        var lastPaidDate = orders.Where(o => o.PendingAmount > 0 && o.ApprovalStatus != "Rejected").OrderBy(o => o.OrderDate).Select(o => (DateTime?)o.OrderDate).FirstOrDefault();
+        var lastPaidDate = orders.Where(o => o.PaidAmount > 0).OrderByDescending(o => o.OrderDate).Select(o => (DateTime?)o.OrderDate).FirstOrDefault();
         var recentOrder = orders.OrderByDescending(o => o.OrderDate).FirstOrDefault();
         var recentOrderNumber = recentOrder?.OrderNumber;
         var recentOrderDate = recentOrder?.OrderDate;

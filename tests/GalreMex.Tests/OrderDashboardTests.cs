@@ -72,7 +72,7 @@ namespace GalreMex.Tests
             var first = AddOrder(DoctorA, 100m, paid: 100m, approval: "Approved", status: "Delivered", payment: "Completed", date: Now.AddDays(-90));
             var second = AddOrder(DoctorA, 300m, paid: 50m, approval: "Approved", status: "Processing", date: Now.AddDays(-10));
             var rejected = AddOrder(DoctorA, 70m, approval: "Rejected", status: "Rejected", date: Now.AddDays(-5));
-            var inactive = AddOrder(DoctorA, 888m);
+            var inactive = AddOrder(DoctorA, 888m, paid: 8m);
             inactive.IsActive = false;
             AddOrder(DoctorA, 999m, date: Now.AddDays(-1)).IsDeleted = true;
             await Db.SaveChangesAsync();
@@ -87,7 +87,7 @@ namespace GalreMex.Tests
             var s = await Orders.GetDoctorOrderStatisticsAsync(DoctorA.UserId);
             Assert.Equal((4, 1, 1, 1, 0, 2, 1288m), (s.TotalOrders, s.DeliveredOrders, s.PendingOrders, s.ProcessingOrders, s.ShippedOrders, s.ActiveOrders, s.TotalValue));
             var money = s.FinancialSummary;
-            Assert.Equal((150m, second.OrderDate, first.OrderDate, 1138m, inactive.OrderNumber, 1, 2, 1), (money.PaidAmount, money.LastPaidDate, money.FirstOrderDate, money.PendingAmount, money.RecentOrderNumber, money.TotalPendingApproval, money.Item8.ApprovedCount, money.Item8.RejectedCount));
+            Assert.Equal((158m, inactive.OrderDate, first.OrderDate, 1130m, inactive.OrderNumber, 1, 2, 1), (money.PaidAmount, money.LastPaidDate, money.FirstOrderDate, money.PendingAmount, money.RecentOrderNumber, money.TotalPendingApproval, money.Item8.ApprovedCount, money.Item8.RejectedCount));
         }
     }
 }
