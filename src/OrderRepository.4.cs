@@ -26,10 +26,8 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
         }
         if (endDate.HasValue)
         {
-            // Normalize endDate to end of day (23:59:59)
-            var endOfDay = endDate.Value.Date.AddDays(1).AddSeconds(-1);
-            // The end bound is inclusive up to 23:59:59 of the given day. An order stamped within
-            // that last second, such as 23:59:59.5, falls outside.
+            // Normalize endDate to the last tick of its day, so the whole end day is inclusive.
+            var endOfDay = endDate.Value.Date.AddDays(1).AddTicks(-1);
             query = query.Where(o => o.OrderDate <= endOfDay);
         }
 

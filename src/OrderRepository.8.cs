@@ -125,9 +125,9 @@ namespace GalreMex.Repositories
             }
             if (currentPeriodEnd.HasValue)
             {
-                // The end date is pushed to 23:59:59 of its day so that orders later on that day
-                // still count. The start date, by contrast, is snapped to midnight.
-                var endOfDay = currentPeriodEnd.Value.Date.AddDays(1).AddSeconds(-1);
+                // The end date is pushed to the last tick of its day so that orders later on that
+                // day still count. The start date, by contrast, is snapped to midnight.
+                var endOfDay = currentPeriodEnd.Value.Date.AddDays(1).AddTicks(-1);
                 baseQuery = baseQuery.Where(o => o.OrderDate <= endOfDay);
             }
             var filteredQuery = ApplyDateRangeFilter(baseQuery, filter);
