@@ -37,6 +37,7 @@ namespace GalreMex.Tests
             var unknown = Guid.NewGuid();
 
             Assert.Empty(await Orders.GetOrdersWithFiltersAsync(unknown, null));
+            Assert.Empty((await Orders.GetAllAsync(unknown, new OrderFilterDto())).Orders);
             Assert.Empty(await Orders.GetCitiesByStateForSalesExecutiveAsync(unknown, "Maharashtra"));
             var data = await Orders.GetDashboardData(unknown);
             Assert.Equal((0, 0m), (data.totalOrders, data.totalSales));
