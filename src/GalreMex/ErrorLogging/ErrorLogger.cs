@@ -17,10 +17,6 @@ namespace GalreMex.ErrorLogging
             _context = context;
         }
 
-        /// <summary>
-        /// Writes through a context of its own on the same database, so changes still tracked on
-        /// the shared context, such as those of a failed save, are neither saved nor in the way.
-        /// </summary>
         public async Task LogErrorAsync(Exception exception, string methodName, string? requestPath = null, Guid? userId = null)
         {
             try
@@ -41,9 +37,7 @@ namespace GalreMex.ErrorLogging
                     CreatedAt = DateTime.UtcNow
                 };
 
-                using var logContext = new ApplicationDbContext((DbContextOptions<ApplicationDbContext>)_context.GetService<IDbContextOptions>());
-                logContext.ErrorLogs.Add(errorLog);
-                await logContext.SaveChangesAsync();
+                await SaveAsync(errorLog);
             }
             catch
             {
@@ -71,14 +65,23 @@ namespace GalreMex.ErrorLogging
                     CreatedAt = DateTime.UtcNow
                 };
 
-                using var logContext = new ApplicationDbContext((DbContextOptions<ApplicationDbContext>)_context.GetService<IDbContextOptions>());
-                logContext.ErrorLogs.Add(errorLog);
-                await logContext.SaveChangesAsync();
+                await SaveAsync(errorLog);
             }
             catch
             {
                 // Silently fail if logging fails
             }
+        }
+
+        /// <summary>
+        /// Writes through a context of its own on the same database, so changes still tracked on
+        /// the shared context, such as those of a failed save, are neither saved nor in the way.
+        /// </summary>
+        private async Task SaveAsync(ErrorLog errorLog)
+        {
+            using var logContext = new ApplicationDbContext((DbContextOptions<ApplicationDbContext>)_context.GetService<IDbContextOptions>());
+            logContext.ErrorLogs.Add(errorLog);
+            await logContext.SaveChangesAsync();
         }
     }
 }
