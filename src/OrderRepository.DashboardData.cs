@@ -32,13 +32,13 @@ namespace GalreMex.Repositories
             var mobileNumber = salesExecutive?.MobileNumber;
 
             // Doctor: sees only their own orders, not those of assigned sales
-            bool isSeeAllSalesDataRole = !string.IsNullOrEmpty(userRole) &&
+            bool isDoctor = !string.IsNullOrEmpty(userRole) &&
                 (userRole.Equals("Doctor", StringComparison.OrdinalIgnoreCase));
             // This stays null only for the Doctor role. Every other path sets it before the
             // non-null assertions in the order filters.
             IQueryable<Guid>? salesExecutiveUserIds = null;
 
-            if (!isSeeAllSalesDataRole)
+            if (!isDoctor)
             {
                 // Get all sales executive codes that report to this user (from FieldMaster)
                 var reportingEmpCodes = _context.FieldMasters
@@ -102,7 +102,7 @@ namespace GalreMex.Repositories
                 .Include(o => o.ShippingAddress)
                 .Where(o => !o.IsDeleted && o.ApprovalStatus != "Rejected");
 
-            if (isSeeAllSalesDataRole)
+            if (isDoctor)
             {
                 // Doctor: only own orders
                 baseQuery = baseQuery.Where(o => o.UserId == salesExecutiveId);
@@ -157,7 +157,7 @@ namespace GalreMex.Repositories
 
             // This applies the same audience rule as the current-period query, so the two periods
             // can be compared.
-            if (isSeeAllSalesDataRole)
+            if (isDoctor)
             {
                 // Doctor: only own orders for previous period
                 previousQuery = previousQuery.Where(o => o.UserId == salesExecutiveId);
@@ -196,13 +196,12 @@ namespace GalreMex.Repositories
             var pendingAmount = currentStats.Where(x=>x.ApprovalStatus == "Approved").Sum(o => o.PendingAmount);
             // Empty and null states are dropped. Duplicates collapse to one entry, and the rest
             // are sorted with the default string comparer.
-            var statesQuery = currentStats
+            var states = currentStats
                 .Where(o => !string.IsNullOrEmpty(o.State))
                 .Select(o => o.State!)
                 .Distinct()
-                .OrderBy(s => s);
-
-            var states = statesQuery.ToList();
+                .OrderBy(s => s)
+                .ToList();
 
             // Calculate average trend percentage over the current orders
             var salesTrend = 0;
@@ -215,16 +214,10 @@ namespace GalreMex.Repositories
                 salesTrend = currentStats.Sum(CalculatePercentageChange) / totalOrders;
             }
 
-            // This is the same sum as totalSales, computed over the current period.
-            var personalSalesAmount = currentStats.Sum(o => o.PaidAmount);
+            var previousTotalOrders = previousPaidAmountStats.Count;
+            var previousPaidAmount = previousPaidAmountStats.Sum(o => o.PaidAmount);
 
-            var personalTotalOrders = currentStats.Count;
-            var previousPersonalTotalOrders = previousPaidAmountStats.Count;
-
-            // This is the paid amount of the previous period, not of the current one.
-            var personalPaidAmount = previousPaidAmountStats.Sum(o => o.PaidAmount);
-
-            return (totalOrders, totalDelivered, totalInProgress, totalProcessing, totalShipped, totalSales, pendingAmount, (personalSalesAmount, personalTotalOrders, previousPersonalTotalOrders, personalPaidAmount, (int)salesTrend, states.AsEnumerable()));
+            return (totalOrders, totalDelivered, totalInProgress, totalProcessing, totalShipped, totalSales, pendingAmount, (totalSales, totalOrders, previousTotalOrders, previousPaidAmount, salesTrend, states.AsEnumerable()));
         }
         #endregion
 
