@@ -185,9 +185,6 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
             })
             .AsNoTracking(); // Improves performance by disabling change tracking
 
-        // Share the log list so that entries written later are preserved, also when an exception occurs.
-        var materializedLogs = logs;
-
         // Each aggregate is a separate database round trip, so concurrent inserts can make the
         // counts disagree slightly with each other.
         try
@@ -256,7 +253,7 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
                 DeliveredOrders: deliveredOrders,
                 TotalAmount: totalAmount,
                 TotalAmountYesterday: totalAmountYesterday,
-                Logs: materializedLogs
+                Logs: logs
             );
         }
         catch (Exception ex)
@@ -264,12 +261,12 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
             // On failure every figure comes back as 0, and only the log tells this apart from an
             // executive with no orders.
             Log($"Error occurred: {ex.Message}");
-            // Append additional exception details to the materialized logs
-            materializedLogs.Add($"[Exception]: {ex.StackTrace}");
+            // Append additional exception details to the logs
+            logs.Add($"[Exception]: {ex.StackTrace}");
 
             // The log list returned here is the same list that Log writes to, so it also holds the
             // entries written before the failure.
-            return (0, 0, 0, 0, 0, 0, materializedLogs);
+            return (0, 0, 0, 0, 0, 0, logs);
         }
     }
 }
