@@ -35,8 +35,7 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
             .Where(o => o.CreatedAt != null && o.CreatedAt.Value.Date == today)
             .SumAsync(o => (decimal?)(o.PendingAmount + o.FulfilledAmount)) ?? 0;
 
-        // Get the maximum users.empcode order for selected user return 
-        // PendingAmount + FulfilledAmount
+        // The selected employee's order with the highest PendingAmount + FulfilledAmount
         var maxOrder = await ordersQuery
             .OrderByDescending(o => o.PendingAmount + o.FulfilledAmount)
             .Select(o => new { Amount = o.PendingAmount + o.FulfilledAmount })
@@ -55,13 +54,13 @@ public partial class OrderRepository : Repository<Order>, IOrderRepository
             .OrderByDescending(o => _context.OrderDetails.Where(od => od.OrderId == o.OrderId).Sum(od => od.Quantity))
             .Select(o => new 
             { 
-                TotalAmount = _context.OrderDetails.Where(od => od.OrderId == o.OrderId).Sum(od => od.Quantity),
+                TotalQuantity = _context.OrderDetails.Where(od => od.OrderId == o.OrderId).Sum(od => od.Quantity),
                 OrderId = o.OrderId
             })
             .FirstOrDefaultAsync();
 
         // The highest sum of quantities over one order's details, which the count below matches.
-        var highestQty = maxQtyOrder?.TotalAmount ?? 0;
+        var highestQty = maxQtyOrder?.TotalQuantity ?? 0;
 
         // Count orders with this highest quantity
         var highestQtyOrders = await _context.Orders
