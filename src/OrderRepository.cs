@@ -191,14 +191,14 @@ namespace GalreMex.Repositories
         {
             // A missing or blank division code falls back to "ORD". Any other code is trimmed,
             // upper-cased and cut to its first three characters.
-            var prefix3 = string.IsNullOrWhiteSpace(divisionCode)
+            var prefix = string.IsNullOrWhiteSpace(divisionCode)
                 ? "ORD"
                 : new string(divisionCode.Trim().ToUpper().Take(3).ToArray());
 
             // The date part uses the UTC day, so the daily sequence restarts at UTC midnight, not
             // local midnight.
             var datePart = DateTime.UtcNow.ToString("yyyyMMdd");
-            var searchPrefix = $"{prefix3}-{datePart}";
+            var searchPrefix = $"{prefix}-{datePart}";
 
             // The count takes in soft-deleted orders, so numbers keep climbing and are not reused
             // within a day. Two callers counting at the same moment get the same sequence number.
@@ -243,9 +243,7 @@ namespace GalreMex.Repositories
                     (o.User.UniqueId != null && o.User.UniqueId.ToLower().Contains(searchTerm)));
             }
 
-            var orders = await query.OrderByDescending(o => o.OrderDate).ToListAsync();
-
-            return orders;
+            return await query.OrderByDescending(o => o.OrderDate).ToListAsync();
         }
 
         /// <summary>
